@@ -21,6 +21,7 @@ using YGOVN2.Shared.Extension;
 
 namespace ManageGuideDetails
 {
+	[Route("/manage/guide/details/{id:int}")]
 	public class ManageGuideDetails : ComponentBase
 	{
         #region Field
