@@ -37,5 +37,16 @@ namespace YGOVN.Tests
             Assert.Null(page.GuideCardList[1].Deck);
             Assert.Equal(new[] { 6, 5 }, page.CardList.Select(c => c.CardId));
         }
+
+        [Fact]
+        public async Task ExampleDecks_AreOfTheTopicsArchetype_InTheNamedGame()
+        {
+            var decks = Services.GetRequiredService<IDeckService>();
+            var found = await decks.GetExampleDeckList(1, "Duel Links");
+            Assert.Equal(new[] { 1, 2 }, found.Select(c => c.Id));
+            Assert.Equal(new[] { 3 }, found[0].CharacterSkill.CardList.Select(c => c.CardId));
+            Assert.Empty(await decks.GetExampleDeckList(1, "Rush Duel"));
+            Assert.Empty(await decks.GetExampleDeckList(2, "Duel Links"));
+        }
     }
 }

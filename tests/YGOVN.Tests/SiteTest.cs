@@ -13,18 +13,18 @@ namespace YGOVN.Tests
     public abstract class SiteTest : BunitContext
     {
         protected readonly string UploadPath;
-        private readonly WebApplicationFactory<Program> _factory;
+        protected readonly WebApplicationFactory<Program> Factory;
 
         protected SiteTest()
         {
             var dir = Directory.CreateTempSubdirectory("ygovn").FullName;
             UploadPath = Path.Combine(dir, "uploads");
-            _factory = new WebApplicationFactory<Program>().WithWebHostBuilder(b => b
+            Factory = new WebApplicationFactory<Program>().WithWebHostBuilder(b => b
                 .UseSetting("ConnectionStrings:DefaultConnection", "Data Source=" + Path.Combine(dir, "test.db"))
                 .UseSetting("UploadPath", UploadPath));
             // Radzen's services take the test's NavigationManager and JSRuntime.
             Services.AddRadzenComponents();
-            Services.AddFallbackServiceProvider(_factory.Services.CreateScope().ServiceProvider);
+            Services.AddFallbackServiceProvider(Factory.Services.CreateScope().ServiceProvider);
             JSInterop.Mode = JSRuntimeMode.Loose;
         }
 
@@ -55,7 +55,7 @@ namespace YGOVN.Tests
         protected override void Dispose(bool disposing)
         {
             base.Dispose(disposing);
-            _factory.Dispose();
+            Factory.Dispose();
         }
     }
 }

@@ -3,7 +3,7 @@ using YGOVN2.Shared;
 
 namespace InterfaceService.Services
 {
-    public class GuideService : IGuideService
+    public class GuideService : IGuideService, IDeckService
     {
         private readonly IDbContextFactory<YgovnContext> _dbFactory;
         private readonly string _uploadPath;
@@ -41,12 +41,35 @@ namespace InterfaceService.Services
             };
             var deckIds = page.GuideCardList.Select(c => c.DeckId).Where(c => c != 0).ToList();
             var decks = await db.Decks.AsNoTracking().Include(c => c.CharacterSkill).Where(c => deckIds.Contains(c.Id)).ToDictionaryAsync(c => c.Id);
-            var cardIds = page.GuideCardList.SelectMany(c => c.CardIDList)
-                .Concat(decks.Values.SelectMany(c => c.CardIDList.Concat(c.CharacterSkill?.CardIDList ?? new())))
+            var fill = await FillDecks(db, decks.Values, page.GuideCardList.SelectMany(c => c.CardIDList));
+            foreach (var guideCard in page.GuideCardList)
+            {
+                guideCard.Deck = decks.GetValueOrDefault(guideCard.DeckId);
+            }
+            page.CardList = fill(page.GuideCardList.SelectMany(c => c.CardIDList).Distinct().ToList());
+            return page;
+        }
+
+        public async Task<List<Deck>> GetExampleDeckList(int guideTopicId, string gameplay)
+        {
+            using var db = _dbFactory.CreateDbContext();
+            var decks = await db.Decks.AsNoTracking().Include(c => c.CharacterSkill)
+                .Where(c => db.GuideTopics.Any(t => t.Id == guideTopicId && t.DeckArchetypeId == c.DeckArchetypeId)
+                    && db.GameplayTypes.Any(g => g.Id == c.GameplayTypeId && g.Name == gameplay))
+                .OrderBy(c => c.Id).ToListAsync();
+            await FillDecks(db, decks, Enumerable.Empty<int>());
+            return decks;
+        }
+
+        // Loads the cards of the decks, of their skills and the other ids; fills the decks' card lists
+        // and returns what fills a list of ids.
+        private static async Task<Func<List<int>, List<Card>>> FillDecks(YgovnContext db, IEnumerable<Deck> decks, IEnumerable<int> cardIds)
+        {
+            var ids = cardIds.Concat(decks.SelectMany(c => c.CardIDList.Concat(c.CharacterSkill?.CardIDList ?? new())))
                 .Distinct().ToList();
-            var cards = await db.Cards.AsNoTracking().Where(c => cardIds.Contains(c.CardId)).ToDictionaryAsync(c => c.CardId);
-            List<Card> Fill(List<int> ids) => ids.Where(cards.ContainsKey).Select(id => cards[id]).ToList();
-            foreach (var deck in decks.Values)
+            var cards = await db.Cards.AsNoTracking().Where(c => ids.Contains(c.CardId)).ToDictionaryAsync(c => c.CardId);
+            List<Card> Fill(List<int> list) => list.Where(cards.ContainsKey).Select(id => cards[id]).ToList();
+            foreach (var deck in decks)
             {
                 deck.CardList = Fill(deck.CardIDList);
                 if (deck.CharacterSkill != null)
@@ -54,12 +77,7 @@ namespace InterfaceService.Services
                     deck.CharacterSkill.CardList = Fill(deck.CharacterSkill.CardIDList);
                 }
             }
-            foreach (var guideCard in page.GuideCardList)
-            {
-                guideCard.Deck = decks.GetValueOrDefault(guideCard.DeckId);
-            }
-            page.CardList = Fill(page.GuideCardList.SelectMany(c => c.CardIDList).Distinct().ToList());
-            return page;
+            return Fill;
         }
 
         public Task EditGuideTopic(GuideTopic guideTopic) => Save(db => db.Update(guideTopic));

@@ -3,6 +3,7 @@ using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.FileProviders;
 using Radzen;
 using Stubs;
+using YGOVN_Web;
 using YGOVN_Web.Components;
 
 var builder = WebApplication.CreateBuilder(args);
@@ -15,7 +16,9 @@ builder.Services.AddDbContextFactory<YgovnContext>(options => options.UseSqlite(
 
 var uploadPath = Path.Combine(builder.Environment.ContentRootPath, builder.Configuration["UploadPath"]);
 Directory.CreateDirectory(uploadPath);
-builder.Services.AddScoped<IGuideService>(sp => new GuideService(sp.GetRequiredService<IDbContextFactory<YgovnContext>>(), uploadPath));
+builder.Services.AddScoped(sp => new GuideService(sp.GetRequiredService<IDbContextFactory<YgovnContext>>(), uploadPath));
+builder.Services.AddScoped<IGuideService>(sp => sp.GetRequiredService<GuideService>());
+builder.Services.AddScoped<IDeckService>(sp => sp.GetRequiredService<GuideService>());
 builder.Services.AddScoped<CardService>();
 builder.Services.AddScoped<ICardService>(sp => sp.GetRequiredService<CardService>());
 builder.Services.AddScoped<ICardSuggestionService>(sp => sp.GetRequiredService<CardService>());
@@ -25,6 +28,7 @@ builder.Services.AddScoped<IGameplayService, GameplayService>();
 builder.Services.AddScoped<IUploadService, UploadService>();
 builder.Services.AddScoped<ISlugService, SlugService>();
 builder.Services.AddScoped<IAuthenticationStateProvider, SettingsAuthenticationStateProvider>();
+builder.Services.AddScoped<IPersistentComponentState, ApplicationState>();
 
 var app = builder.Build();
 
@@ -38,6 +42,6 @@ app.UseAntiforgery();
 app.MapStaticAssets();
 app.MapRazorComponents<App>()
     .AddInteractiveServerRenderMode()
-    .AddAdditionalAssemblies(typeof(ManageGuideDetails.ManageGuideDetails).Assembly);
+    .AddAdditionalAssemblies(typeof(ManageGuideDetails.ManageGuideDetails).Assembly, typeof(ManageGuideDetails.ManageGuideDetailsPreview).Assembly);
 
 app.Run();
