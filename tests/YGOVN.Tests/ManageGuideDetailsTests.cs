@@ -37,6 +37,11 @@ namespace YGOVN.Tests
             var cut = Open(1);
             Click(cut, "Add New Guide");
             cut.WaitForElement("form");
+            cut.FindComponent<InputFile>().UploadFiles(InputFileContent.CreateFromText("<script></script>", "a.html", contentType: "text/html"));
+            cut.FindAll("form input.form-control")[0].Change("Combo");
+            cut.Find("form").Submit();
+            cut.WaitForAssertion(() => JSInterop.VerifyInvoke("SomethingWentWrong"));
+            Assert.Empty(Directory.GetFiles(UploadPath));
             cut.FindComponent<InputFile>().UploadFiles(InputFileContent.CreateFromBinary(new byte[] { 1, 2, 3 }, "a.png", contentType: "image/png"));
             cut.WaitForAssertion(() => Assert.StartsWith("data:image/png;base64,", cut.Find("#workSection img").GetAttribute("src")));
             cut.FindAll("form input.form-control")[0].Change("Combo");
@@ -66,7 +71,7 @@ namespace YGOVN.Tests
 
             Click(cut, "Edit Guide Combo");
             cut.WaitForElement("form");
-            cut.FindAll("form input.form-control")[0].Change("Combo 2");
+            cut.InvokeAsync(() => cut.FindAll("form input.form-control")[0].Change("Combo 2")).Wait();
             Click(cut, "Clear Image");
             cut.Find("form").Submit();
             cut.WaitForAssertion(() => Assert.Contains("Combo 2 - (Số Thứ Tự 0)", cut.Markup));

@@ -63,12 +63,16 @@ namespace YGOVN.Tests
         }
 
         [Fact]
-        public async Task SignedOut_GoesTo404()
+        public async Task SignedOutOrWithoutRole_GoesTo404()
         {
             using var signedOut = Factory.WithWebHostBuilder(b => b.UseSetting("SignIn:Email", ""));
             var response = await signedOut.CreateClient().GetAsync("/manage/guide/preview/details/1");
             Assert.Equal("/404", response.RequestMessage.RequestUri.AbsolutePath);
             Assert.Contains("Không tìm thấy trang.", await response.Content.ReadAsStringAsync());
+
+            using var noRole = Factory.WithWebHostBuilder(b => b.UseSetting("SignIn:Role", ""));
+            response = await noRole.CreateClient().GetAsync("/manage/guide/preview/details/1");
+            Assert.Equal("/404", response.RequestMessage.RequestUri.AbsolutePath);
         }
 
         [Fact]
@@ -78,11 +82,11 @@ namespace YGOVN.Tests
             await Guides.AddGuideCard(new() { GuideId = guide.Id, GuideTopicId = 1, CardIDList = new() { 5 } });
             JSInterop.Setup<double>("GetScreenWidth").SetResult(1024);
             var cut = Render(1, "1/ Intro");
-            cut.Find("article .col-3").Click();
+            await cut.InvokeAsync(() => cut.Find("article .col-3").Click());
             Assert.Empty(cut.FindAll(".modal-dialog"));
 
             JSInterop.Setup<double>("GetScreenWidth").SetResult(400);
-            cut.Find("article .col-3").Click();
+            await cut.InvokeAsync(() => cut.Find("article .col-3").Click());
             var dialog = cut.WaitForElement(".modal-dialog");
             Assert.Contains("Thông tin lá bài", dialog.TextContent);
             Assert.Contains("Dark Magician", dialog.QuerySelector(".card-modal").TextContent);

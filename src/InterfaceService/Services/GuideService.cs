@@ -112,14 +112,21 @@ namespace InterfaceService.Services
 
         public Task DeleteGuideCard(GuideCard guideCard) => Save(db => db.Remove(guideCard));
 
-        // Stores uploaded bytes as a file that the site serves under /uploads/.
+        private static readonly string[] ImageTypes = { "image/png", "image/jpeg", "image/gif", "image/webp" };
+
+        // Stores uploaded bytes as a file that the site serves under /uploads/; only image types are stored.
         private void StoreImage(Guide guide)
         {
             if (guide.ImageData == null)
             {
                 return;
             }
-            var fileName = Guid.NewGuid().ToString("N") + "." + (guide.ContentType?.Split('/').Last() ?? "png");
+            var contentType = guide.ContentType ?? "image/png";
+            if (!ImageTypes.Contains(contentType))
+            {
+                throw new NotSupportedException("Not an image type: " + contentType);
+            }
+            var fileName = Guid.NewGuid().ToString("N") + "." + contentType.Split('/').Last();
             File.WriteAllBytes(Path.Combine(_uploadPath, fileName), guide.ImageData);
             guide.Image = "/uploads/" + fileName;
             guide.ImageData = null;

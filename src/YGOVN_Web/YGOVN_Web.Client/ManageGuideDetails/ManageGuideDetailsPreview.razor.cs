@@ -116,12 +116,14 @@ namespace ManageGuideDetails
             if (isAuthenticated == false)
             {
                 NavigationManager.NavigateTo("/404", forceLoad: false, replace: false);
-                // Kiểm tra quyền tại đây.
-                var role = await AuthenticationStateProvider.GetRoleAsync();
-                if (role != "Administrator" && role != "Moderator" && !role.Contains("CTV"))
-                {
-                    NavigationManager.NavigateTo("/404", forceLoad: false, replace: false);
-                }
+                return;
+            }
+            // Kiểm tra quyền tại đây.
+            var role = await AuthenticationStateProvider.GetRoleAsync();
+            if (role != "Administrator" && role != "Moderator" && !role.Contains("CTV"))
+            {
+                NavigationManager.NavigateTo("/404", forceLoad: false, replace: false);
+                return;
             }
             currentGuideCard = new List<GuideCard>();
             currentGuideList = new List<Guide>();
