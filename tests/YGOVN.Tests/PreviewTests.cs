@@ -3,7 +3,6 @@ using Bunit;
 using InterfaceService.Services;
 using Microsoft.AspNetCore.Hosting;
 using Microsoft.Extensions.DependencyInjection;
-using YGOVN_Web;
 using Preview = ManageGuideDetails.ManageGuideDetailsPreview;
 
 namespace YGOVN.Tests
@@ -48,7 +47,6 @@ namespace YGOVN.Tests
         public async Task InteractivePage_TakesPersistedData_InsteadOfLoadingAgain()
         {
             var state = AddBunitPersistentComponentState();
-            Services.AddScoped<IPersistentComponentState, ApplicationState>();
             await AddGuide("Intro");
             Render(1, "1/ Intro");
             state.TriggerOnPersisting();

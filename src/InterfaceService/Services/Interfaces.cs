@@ -1,4 +1,3 @@
-using Microsoft.AspNetCore.Components;
 using YGOVN2.Shared;
 
 namespace InterfaceService.Services
@@ -55,14 +54,6 @@ namespace InterfaceService.Services
     {
         // The example decks of the topic's archetype in the named game, with their skills and cards.
         Task<List<Deck>> GetExampleDeckList(int guideTopicId, string gameplay);
-    }
-
-    // The framework's PersistentComponentState behind an interface.
-    public interface IPersistentComponentState
-    {
-        PersistingComponentStateSubscription RegisterOnPersisting(Func<Task> callback);
-        bool TryTakeFromJson<T>(string key, out T instance);
-        void PersistAsJson<T>(string key, T instance);
     }
 
     public interface IGameplayService { }

@@ -3,7 +3,6 @@ using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.FileProviders;
 using Radzen;
 using Stubs;
-using YGOVN_Web;
 using YGOVN_Web.Components;
 
 var builder = WebApplication.CreateBuilder(args);
@@ -28,7 +27,6 @@ builder.Services.AddScoped<IGameplayService, GameplayService>();
 builder.Services.AddScoped<IUploadService, UploadService>();
 builder.Services.AddScoped<ISlugService, SlugService>();
 builder.Services.AddScoped<IAuthenticationStateProvider, SettingsAuthenticationStateProvider>();
-builder.Services.AddScoped<IPersistentComponentState, ApplicationState>();
 
 var app = builder.Build();
 

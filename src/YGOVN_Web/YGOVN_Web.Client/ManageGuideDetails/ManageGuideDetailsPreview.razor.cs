@@ -14,7 +14,7 @@ namespace ManageGuideDetails
     {
         [Inject] NavigationManager NavigationManager { get; set; }
         [Inject] IAuthenticationStateProvider AuthenticationStateProvider { get; set; }
-        [Inject] IPersistentComponentState ApplicationState { get; set; }
+        [Inject] PersistentComponentState ApplicationState { get; set; }
         [Inject] IDeckService _deckService { get; set; }
         [Inject] IGuideService _guideService { get; set; }
         [Inject] IImageService _imageService { get; set; }
