@@ -908,10 +908,9 @@ namespace ManageGuideDetails
 				await Task.Delay(1);
 				StateHasChanged();
 				searchModel.SearchString = searchString;
-				var s = searchString;
 				if ((currentItem.GameplayType?.Slug.Contains("rush-duel") ?? false))
 				{
-					var Cards = await _cardService.GetSearchRushCard(InterfaceService.Services.NameUltilities.FixName(s.ToLower()));
+					var Cards = await _cardService.GetSearchRushCard(InterfaceService.Services.NameUltilities.FixName(searchString.ToLower()));
 					if (Cards.Any())
 					{
 						ExampleCard = Cards.ToList();
@@ -919,7 +918,7 @@ namespace ManageGuideDetails
 				}
 				else
 				{
-					var Cards = await _cardService.GetSearchCard(InterfaceService.Services.NameUltilities.FixName(s.ToLower()));
+					var Cards = await _cardService.GetSearchCard(InterfaceService.Services.NameUltilities.FixName(searchString.ToLower()));
 					if (Cards.Any())
 					{
 						ExampleCard = Cards.ToList();
@@ -1139,11 +1138,11 @@ namespace ManageGuideDetails
         {
             await Task.Delay(1);
             IsLoading = true;
-            currentItem = await _guideService.GetSingleGuideTopicServerById(Convert.ToInt32(id), true);
+            currentItem = await _guideService.GetSingleGuideTopicServerById(id, true);
             if (currentItem != null)
             {
                 StateHasChanged();
-                var maindata = await _guideService.GetGuideDetailsPageByGuideTopicId(Convert.ToInt32(id));
+                var maindata = await _guideService.GetGuideDetailsPageByGuideTopicId(id);
                 currentGuideList = maindata.GuideList.OrderBy(c => c.SortOrder).ToList();
 
                 currentGuideCard = maindata.GuideCardList;
