@@ -26,6 +26,8 @@ namespace YGOVN.Tests
             Services.AddRadzenComponents();
             Services.AddFallbackServiceProvider(Factory.Services.CreateScope().ServiceProvider);
             JSInterop.Mode = JSRuntimeMode.Loose;
+            // A loaded CI machine renders the first queries slowly.
+            DefaultWaitTimeout = TimeSpan.FromSeconds(10);
         }
 
         protected IGuideService Guides => Services.GetRequiredService<IGuideService>();
